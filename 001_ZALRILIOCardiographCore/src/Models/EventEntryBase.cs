@@ -33,6 +33,11 @@ namespace ZALRILIO.Cardiograph.Core.Models
                 var request = new RestRequest(Method.POST);
                 request.AddJsonBody(this);
                 var response = client.Post(request);
+                // RestSharp reports a failed post in the response rather than throwing it.
+                if (response.ErrorException != null)
+                {
+                    throw response.ErrorException;
+                }
                 // Only 200 counts as success; other 2xx codes are reported as failures with their
                 // status and body.
                 if (response.StatusCode == HttpStatusCode.OK)
