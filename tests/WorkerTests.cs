@@ -84,7 +84,7 @@ namespace ZALRILIO.Tests
 
             Assert.Equal(new[] { ("dbo.OpenOrderCount", 3.0), ("OpenOrderTotal", 510.75) },
                 _cardiograph.Received.Select(metric => ((string)metric.Body["MetricName"]!, (double)metric.Body["MetricValue"]!)));
-            Assert.All(_cardiograph.Received, metric => Assert.Equal("DataSync", (string?)metric.Body["ApplicationName"]));
+            Assert.All(_cardiograph.Received, metric => Assert.Equal(("DataSync", "WORKER-TEST"), ((string?)metric.Body["ApplicationName"], (string?)metric.Body["ClientId"])));
         }
 
         [Theory]
@@ -103,6 +103,20 @@ namespace ZALRILIO.Tests
 
             Assert.Contains(expectedLog, logger.Lines);
             Assert.Empty(_cardiograph.Received);
+        }
+
+        [Theory]
+        [InlineData(30, true)]
+        [InlineData(31, false)]
+        public async Task TimeoutAtOrBelowThirtyBecomesThirty(int timeout, bool overridden)
+        {
+            Constants.Load(new ConfigurationBuilder().AddInMemoryCollection(_settings).Build());
+            var logger = new ListLogger();
+
+            await new QueryRunnerService(logger).RunQuery(new ExecutionProfile { ProcedureName = "OpenOrderCount", CommandTimeoutSeconds = timeout });
+
+            Assert.Equal(overridden, logger.Lines.Contains("Information: Overriding command timeout to default of 30 seconds"));
+            Assert.Contains("Information: Result: 3", logger.Lines);
         }
 
         private class ListLogger : ILogger<QueryRunnerService>
