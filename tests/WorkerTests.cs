@@ -91,8 +91,13 @@ namespace ZALRILIO.Tests
         [InlineData(false, "dbo.OpenOrderCount", false, "Information: Result: 3")]
         [InlineData(false, "dbo.LargestCustomer", true, "Information: Result: Contoso Ltd")]
         [InlineData(false, " ", true, "Error: Failure running query")]
-        public async Task ProfileReportsNothing(bool isDebug, string procedure, bool enableCardiograph, string expectedLog)
+        [InlineData(false, "dbo.OpenOrderCount", true, "Error: Failure running query", true)]
+        public async Task ProfileReportsNothing(bool isDebug, string procedure, bool enableCardiograph, string expectedLog, bool databaseDown = false)
         {
+            if (databaseDown)
+            {
+                _sqlServer.Dispose();
+            }
             _settings["IsDebug"] = isDebug.ToString();
             Constants.Load(new ConfigurationBuilder().AddInMemoryCollection(_settings).Build());
             StatsContext.Endpoint = _settings["CardiographUrl"];

@@ -34,8 +34,7 @@ namespace ZALRILIO.SqlTools.ChainStoredProcedures
 
                 foreach(ExecutionProfile profile in Constants.ExecutionProfiles)
                 {
-                    // An exception other than SqlException, such as a failed connection open,
-                    // propagates out and ends this loop.
+                    // An exception other than SqlException propagates out and ends this loop.
                     await _queryRunnerService.RunQuery(profile);
                 }
 

@@ -5,6 +5,7 @@ namespace ZALRILIO.Cardiograph.Core.Models
 {
     public class EventAdditionalFields
     {
+        [Newtonsoft.Json.JsonProperty("User")]
         private string _user;
         internal EventAdditionalFields()
         {
@@ -15,6 +16,7 @@ namespace ZALRILIO.Cardiograph.Core.Models
         /// Assignment stores the MD5 hex of the value, so reading User never returns the plain
         /// name; assigning an already hashed value hashes it again.
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public string User { get { return _user; } set { _user = value.CreateMD5(); } }
         public string Supplier { get; set; }
         public string BusinessUnit { get; set; }

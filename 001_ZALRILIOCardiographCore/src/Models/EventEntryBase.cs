@@ -7,6 +7,7 @@ namespace ZALRILIO.Cardiograph.Core.Models
 {
     public abstract class EventEntryBase
     {
+        [Newtonsoft.Json.JsonProperty("MachineId")]
         private string _machineId;
 
         public abstract string EventObjectType { get; }
@@ -71,7 +72,7 @@ namespace ZALRILIO.Cardiograph.Core.Models
         /// Set Machine ID for the Client.
         /// This value is stored as an MD5 hash.
         /// </summary>
-        [Newtonsoft.Json.JsonProperty]
+        [Newtonsoft.Json.JsonIgnore]
         public string MachineId { get { return _machineId; } set { _machineId = value.CreateMD5(); } }
     }
 }

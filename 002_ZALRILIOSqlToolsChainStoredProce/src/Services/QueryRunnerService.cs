@@ -31,7 +31,15 @@ namespace ZALRILIO.SqlTools.ChainStoredProcedures.Services
                 _logger.LogInformation("Opening database connection");
                 // The connection is opened even in debug mode, so debug runs still need a
                 // reachable database.
-                await conn.OpenAsync();
+                try
+                {
+                    await conn.OpenAsync();
+                }
+                catch (SqlException sex)
+                {
+                    _logger.LogError(sex, "Failure running query");
+                    return;
+                }
 
                 _logger.LogInformation($"Executing {profile.ProcedureName} with a timeout of {profile.CommandTimeoutSeconds}");
 
